@@ -91,6 +91,9 @@ namespace DummyExecutable.Tests
       Assert.Equal(string.Empty, processName);
     }
 
+    /// <summary>
+    /// Waits for the launcher and checks that it exited with 0 and printed nothing.
+    /// </summary>
     private void AssertEndsSilently(Process launcher)
     {
       string output = launcher.StandardOutput.ReadToEnd();
@@ -99,6 +102,9 @@ namespace DummyExecutable.Tests
       Assert.Equal(string.Empty, output);
     }
 
+    /// <summary>
+    /// Runs stubs/clm-install into the install folder, registered in this test's registry folder.
+    /// </summary>
     private void Install()
     {
       string script = AppDomain.CurrentDomain.BaseDirectory;
@@ -111,6 +117,9 @@ namespace DummyExecutable.Tests
       Assert.Equal(0, install.ExitCode);
     }
 
+    /// <summary>
+    /// Copies the built launcher under the given name and starts it with mono.
+    /// </summary>
     private Process StartLauncher(string name, string arguments)
     {
       string launcher = Path.Combine(launcherFolder, name);
@@ -118,6 +127,9 @@ namespace DummyExecutable.Tests
       return Start("mono", "\"" + launcher + "\" " + arguments);
     }
 
+    /// <summary>
+    /// Runs a command to its end and returns what it printed.
+    /// </summary>
     private string Run(string file, string arguments)
     {
       Process process = Start(file, arguments);
@@ -126,6 +138,9 @@ namespace DummyExecutable.Tests
       return output;
     }
 
+    /// <summary>
+    /// Starts a command with its output read here and this test's registry folder.
+    /// </summary>
     private Process Start(string file, string arguments)
     {
       ProcessStartInfo startInfo = new ProcessStartInfo(file, arguments);
