@@ -37,7 +37,7 @@ namespace DummyExecutable
         string installPath = GetStringFromRegistry(RegistryHive.LocalMachine, @"Software\Alrinor Geosystems\Clm\CurrentVersion", "InstallLocation");
         if (!string.IsNullOrEmpty(installPath))
         {
-          string currentExe = System.Diagnostics.Process.GetCurrentProcess().MainModule.ModuleName;
+          string currentExe = Process.GetCurrentProcess().MainModule.ModuleName;
           // The comparison is case-insensitive only on this side: the running name is lowered, so
           // the list entries must stay lower case.
           if (allowedExes.Contains(currentExe.ToLower()))
@@ -47,7 +47,7 @@ namespace DummyExecutable
             string exePath = Path.Combine(installPath, currentExe);
 
             // Get all command line arguments as a list
-            List<string> argList = Environment.GetCommandLineArgs().ToList<string>();
+            List<string> argList = Environment.GetCommandLineArgs().ToList();
 
             // Actual executable path is included as first parameter
             if (File.Exists(exePath))
@@ -92,7 +92,7 @@ namespace DummyExecutable
       }
       catch (Exception ex)
       {
-        Console.WriteLine(ex.StackTrace.ToString());
+        Console.WriteLine(ex.StackTrace);
       }
     }
 
@@ -129,7 +129,7 @@ namespace DummyExecutable
       processName = string.Empty;
       try
       {
-        if ((string.IsNullOrEmpty(executable)))
+        if (string.IsNullOrEmpty(executable))
         {
           return false;
         }
