@@ -49,10 +49,10 @@ namespace DummyExecutable
             // Get all command line arguments as a list
             List<string> argList = Environment.GetCommandLineArgs().ToList();
 
-            // Actual executable path is included as first parameter
             if (File.Exists(exePath))
             {
               // Invoke new executable
+              // Actual executable path is included as first parameter
               argList.RemoveAt(0);
               string arguments = string.Empty;
               foreach (string arg in argList)
