@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Forms;
@@ -57,12 +58,14 @@ namespace DummyExecutable
               string arguments = string.Empty;
               foreach (string arg in argList)
               {
-                // Arguments are rejoined with single spaces; only an argument containing a space
-                // is wrapped in quotes, and embedded quotes are passed on unchanged.
+                // Arguments are rejoined with single spaces by the Windows command line rules: an
+                // empty argument, or one holding a space, tab or quote, is wrapped in quotes, with
+                // each embedded quote escaped and the backslashes before it or the closing quote
+                // doubled.
                 if (!string.IsNullOrEmpty(arguments)) { arguments += " "; }
-                if (arg.Contains(" "))
+                if (arg.Length == 0 || arg.IndexOfAny(new[] { ' ', '\t', '"' }) >= 0)
                 {
-                  arguments += "\"" + arg + "\"";
+                  arguments += "\"" + Regex.Replace(Regex.Replace(arg, @"(\\*)""", @"$1$1\"""), @"(\\+)\z", "$1$1") + "\"";
                 }
                 else
                 {
