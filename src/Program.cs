@@ -82,6 +82,11 @@ namespace DummyExecutable
                 // Exit this process
                 Environment.Exit(0);
               }
+              else
+              {
+                // A tool that is there but cannot be started is reported, as any other failure is.
+                MessageBox.Show(string.Format("{0} could not be started.", exePath), currentExe, MessageBoxButtons.OK, MessageBoxIcon.Error);
+              }
             }
             else
             {
@@ -96,6 +101,7 @@ namespace DummyExecutable
       catch (Exception ex)
       {
         Console.WriteLine(ex.StackTrace);
+        MessageBox.Show(ex.Message, AppDomain.CurrentDomain.FriendlyName, MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
     }
 
